@@ -24,7 +24,7 @@ internal static class MapMath
     /// Screen → pixel relative to the mapped rect's bottom-left, or null when the point
     /// falls outside that rect or the UV rect has no size.
     /// </summary>
-    public static (float X, float Y)? ToLocal(float mx, float my, float uvX, float uvY, float uvW, float uvH, float width, float height)
+    public static (float x, float y)? ToLocal(float mx, float my, float uvX, float uvY, float uvW, float uvH, float width, float height)
     {
         if (uvW <= 0f || uvH <= 0f) return null;
         float px = (mx - uvX) / uvW * width;

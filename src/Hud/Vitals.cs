@@ -61,7 +61,7 @@ namespace RuneChartUI.Hud
 
         public void Build(RectTransform root)
         {
-            _health = Widgets.Bar(root, Style.Health, outlined: true);
+            _health = Widgets.Bar(root, Style.Health, vertical: true, outlined: true);
             Widgets.Place(_health.Root, new Vector2(40f, 72f), new Vector2(20f, BarHeight), Anchor.BottomLeft);
             Style.Outline(_health.Root, Style.EdgeSoft);
 
@@ -72,10 +72,10 @@ namespace RuneChartUI.Hud
             Style.Outline(healthPill, Style.EdgeSoft);
             _healthText = Widgets.Fill(healthPill, string.Empty, 16f, Color.white, TextAlignmentOptions.Center);
 
-            _eitr = Widgets.Bar(root, Style.Eitr, outlined: true);
+            _eitr = Widgets.Bar(root, Style.Eitr, vertical: true, outlined: true);
             Widgets.Place(_eitr.Root, new Vector2(66f, 72f), new Vector2(8f, BarHeight), Anchor.BottomLeft);
 
-            _adrenaline = Widgets.Bar(root, Style.Adrenaline, outlined: true);
+            _adrenaline = Widgets.Bar(root, Style.Adrenaline, vertical: true, outlined: true);
             Widgets.Place(_adrenaline.Root, new Vector2(80f, 72f), new Vector2(8f, BarHeight), Anchor.BottomLeft);
 
             _adrenalineText = Widgets.Label(root, string.Empty, 13f, Style.Adrenaline, TextAlignmentOptions.Bottom);

@@ -75,7 +75,7 @@ namespace RuneChartUI.Stations
             GameObject hover = local != null ? local.GetHoverObject() : null;
             // The panel is suppressed while the inventory, pause menu, build piece selection or
             // large map is open, or before the UI font is available.
-            bool block = InventoryGui.IsVisible() || Menu.IsVisible() || Hud.IsPieceSelectionVisible()
+            bool block = InventoryGui.IsVisible() || Menu.IsVisible() || global::Hud.IsPieceSelectionVisible()
                          || (Minimap.instance != null && Minimap.instance.m_mode == Minimap.MapMode.Large)
                          || Style.Font == null;
 

@@ -56,7 +56,7 @@ namespace RuneChartUI.Ui
         }
 
         // An outline around a window; without an inset each window is framed only once.
-        public void Frame(GameObject go, Color color, float inset)
+        public void Frame(GameObject go, Color color, float inset = 0f)
         {
             // With a zero inset, a second Frame on the same window is skipped. Any other inset
             // adds a new edge on each call.

@@ -25,13 +25,15 @@ namespace RuneChartUI.Ui
         /// sliced rounded sprite; the Image stays a raycast target unless the caller turns that
         /// off.
         /// </summary>
-        public static RectTransform Box(Transform parent, string name, Color color, bool rounded = true)
+        public static RectTransform Box(Transform parent, string name, Color color, bool rounded = true, bool outlined = false, bool block = true)
         {
             var go = new GameObject(name, typeof(RectTransform), typeof(Image));
             go.transform.SetParent(parent, false);
             var image = go.GetComponent<Image>();
             image.color = color;
             if (rounded) Style.Rounded(image);
+            image.raycastTarget = block;
+            if (outlined) Style.Outline((RectTransform)go.transform, Style.EdgeSoft);
             return (RectTransform)go.transform;
         }
 
@@ -83,6 +85,9 @@ namespace RuneChartUI.Ui
         /// Anchors to the parent's full rect; inset trims every side, so 8 makes the box 16 units
         /// smaller in each direction.
         /// </summary>
+        public static void Place(Transform rect, Vector2 position, Vector2 size, Anchor anchor = Anchor.TopLeft) =>
+            Place((RectTransform)rect, position, size, anchor);
+
         public static void Stretch(RectTransform rect, float inset = 0f)
         {
             rect.anchorMin = Vector2.zero;
@@ -116,10 +121,11 @@ namespace RuneChartUI.Ui
 
         /// <summary>Full-box, padded, read-only text inside the parent.</summary>
         public static TextMeshProUGUI Fill(Transform parent, string text, float size, Color color,
-                                           TextAlignmentOptions alignment, float inset = 0f)
+                                           TextAlignmentOptions alignment, float inset = 0f, float outline = 0f)
         {
             var label = Label(parent, text, size, color, alignment);
             Stretch(label.rectTransform, inset);
+            if (outline > 0f) Style.Outlined(label);
             return label;
         }
 
@@ -175,9 +181,9 @@ namespace RuneChartUI.Ui
 
         /// <summary>A texture-free progress bar: a plain box filled left-to-right
         /// or bottom-to-top through its anchorMax.</summary>
-        public static UiBar Bar(Transform parent, Color fill, bool vertical)
+        public static UiBar Bar(Transform parent, Color fill, bool vertical = false, bool outlined = false)
         {
-            var root = Box(parent, "Bar", Style.Well);
+            var root = Box(parent, "Bar", Style.Well, outlined: outlined);
             root.GetComponent<Image>().raycastTarget = false;
             var fillRect = Box(root, "Fill", fill);
             fillRect.GetComponent<Image>().raycastTarget = false;
