@@ -213,12 +213,13 @@ namespace UnityEngine
             return at;
         }
 
+        // The search starts at this object whatever the state above it; inactive children are skipped unless asked.
         internal IEnumerable<Transform> Walk(bool includeInactive)
         {
-            if (!includeInactive && !gameObject.activeInHierarchy) yield break;
             yield return this;
             foreach (var child in Children.ToList())
-                foreach (var t in child.Walk(includeInactive)) yield return t;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var t in child.Walk(includeInactive)) yield return t;
         }
 
         public new T GetComponentInChildren<T>(bool includeInactive = false) =>
