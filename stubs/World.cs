@@ -84,6 +84,7 @@ public sealed class World
         hammer.m_pieces.Add(world.MakePiece("Wood floor", Piece.PieceCategory.BuildingWorkbench));
         hammer.m_pieces.Add(world.MakePiece("Dřevěná postel", Piece.PieceCategory.Furniture));
         hammer.m_pieces.Add(world.MakePiece("Chest", Piece.PieceCategory.Furniture));
+        hammer.m_selectedCategory = Piece.PieceCategory.Crafting;
         world.Player.m_buildPieces = hammer;
 
         world.Hud = GameUi.Make<Hud>("Hud");

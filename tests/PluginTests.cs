@@ -14,7 +14,7 @@ namespace RuneChartUI.Tests;
 [Collection("host")]
 public class PluginTests
 {
-    private static World Load(bool server = false)
+    internal static World Load(bool server = false)
     {
         Plugin.Parts.Clear();
         Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "runechart-tests", Path.GetRandomFileName());

@@ -13,7 +13,7 @@ using UnityEngine.Rendering;
 Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "run", "BepInEx", "config");
 if (args.Contains("--server")) SystemInfo.graphicsDeviceType = GraphicsDeviceType.Null;
 var world = World.Create();
-new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+var plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 if (SystemInfo.graphicsDeviceType == GraphicsDeviceType.Null) { Engine.Step(3); return; }
 
 void Show(string title, params string[] canvases)
@@ -52,6 +52,16 @@ Engine.Step();
 Mouse.current.rightButton.Release();
 Engine.Step();
 Show("Build menu (hammer, right click)", "Hud", "RuneChart UI Build");
+var layout = plugin.Config.Bind("Parts", "BuildMenuLayout", "Game", "");
+layout.Value = "RuneChart";
+Engine.Step();
+Engine.Click(Engine.Named("Input").Single().transform);
+Engine.Type("drevena");
+Show("Build menu, RuneChart layout, search \"drevena\"", "RuneChart UI Build");
+Engine.Click(Engine.Texts().First(t => t.text == "Dřevěná postel"));
+Engine.Step();
+Console.WriteLine("Selected piece: " + world.Player.GetSelectedPiece().m_name);
+layout.Value = "Game";
 Mouse.current.rightButton.Press();
 Engine.Step();
 Mouse.current.rightButton.Release();
