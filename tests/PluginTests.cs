@@ -3,6 +3,7 @@ using System.Linq;
 using BepInEx;
 using BepInEx.Logging;
 using RuneChartUI;
+using RuneChartUI.Ui;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
@@ -14,10 +15,15 @@ namespace RuneChartUI.Tests;
 [Collection("host")]
 public class PluginTests
 {
-    internal static World Load(bool server = false)
+    internal static World Load(bool server = false, string config = null)
     {
         Plugin.Parts.Clear();
         Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "runechart-tests", Path.GetRandomFileName());
+        if (config != null)
+        {
+            Directory.CreateDirectory(Paths.ConfigPath);
+            File.WriteAllText(Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg"), config);
+        }
         SystemInfo.graphicsDeviceType = server ? GraphicsDeviceType.Null : GraphicsDeviceType.Vulkan;
         var world = World.Create();
         new GameObject("BepInEx_Manager").AddComponent<Plugin>();
@@ -33,6 +39,52 @@ public class PluginTests
         Assert.Equal("Game", UiConfig.BuildMenuLayout.Value);
         var file = File.ReadAllText(Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg"));
         Assert.Contains("BuildMenuLayout = Game", file);
+    }
+
+    [Fact]
+    public void ConfigValuesAreReadBackFromTheFile()
+    {
+        var world = Load(config: "[Parts]\nHud = false\nBuildMenuLayout = RuneChart\n");
+        Engine.Step(2);
+        Assert.False(UiConfig.Hud.Value);
+        Assert.True(UiConfig.CustomBuildMenu);
+        Assert.True(Engine.Shown(world.Hud.m_healthPanel));
+    }
+
+    // A part that hides a game panel and then throws, as a part meeting a game it does not know would.
+    private sealed class Throwing : Part
+    {
+        public GameObject Panel;
+        public override string Name => "Throwing";
+        protected override bool Wanted() => true;
+        protected override void Tick() { Hide.Off(Panel); throw new System.InvalidOperationException("broken"); }
+        protected override void Restore() => Hide.On(Panel);
+    }
+
+    [Fact]
+    public void APartThatThrowsLogsOnceGivesTheGameItsUiAndTheOthersGoOn()
+    {
+        var world = Load();
+        var panel = world.Hud.m_buildHud.transform.parent.gameObject;
+        Plugin.Parts.Insert(0, new Throwing { Panel = panel });
+        Engine.Step(3);
+        Assert.Single(ManualLogSource.Lines, l => l.Contains("Throwing stopped"));
+        Assert.True(Engine.Shown(panel.transform));
+        world.Player.m_health = 15f;
+        Engine.Step();
+        Assert.Contains(Engine.Texts(), t => t.text == "15");
+    }
+
+    [Fact]
+    public void APartSwitchedOffGivesTheGameItsWindow()
+    {
+        var world = Load();
+        Engine.PressKey(Key.Tab);
+        Assert.False(Engine.Shown(world.Inventory.m_inventoryRoot));
+        UiConfig.Inventory.Value = false;
+        Engine.Step();
+        Assert.True(Engine.Shown(world.Inventory.m_inventoryRoot));
+        Assert.DoesNotContain(Engine.Texts(), t => t.text == "INVENTORY");
     }
 
     [Fact]
