@@ -54,6 +54,7 @@ public sealed class World
         world.Player.m_guardianSE = new StatusEffect { name = "GP_Eikthyr", m_name = "Eikthyr", m_icon = GameUi.Icon("eikthyr") };
         world.Player.m_foods.Add(new Player.Food { m_item = berries.m_itemData.Clone(), m_time = 420f });
         world.Player.GetSEMan().m_statusEffects.Add(new StatusEffect { name = "Rested", m_name = "Rested", m_icon = GameUi.Icon("rested"), m_ttl = 480f, m_time = 60f });
+        world.Player.GetSEMan().m_statusEffects.Add(new StatusEffect { name = "Inspiration", m_name = "Inspiration", m_icon = GameUi.Icon("inspiration"), m_iconText = "3" });
         var inventory = world.Player.GetInventory();
         inventory.AddItem(world.Stack(club, 1), new Vector2i(0, 0));
         inventory.AddItem(world.Stack(wood, 20), new Vector2i(1, 0));

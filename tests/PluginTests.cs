@@ -109,6 +109,21 @@ public class PluginTests
     }
 
     [Fact]
+    public void HudShowsChangedValuesAndRetiresAWidgetThatThrows()
+    {
+        var world = Load();
+        Engine.Step(2);
+        world.Player.m_health = 15f;
+        Engine.Step();
+        Assert.Contains(Engine.Texts(), t => t.text == "15");
+        world.Player.m_foods[0].m_item.m_shared = null;
+        Engine.Step(2);
+        Assert.True(Engine.Shown(world.Hud.m_healthPanel));
+        Assert.Contains(ManualLogSource.Lines, l => l.Contains("HUD Vitals stopped"));
+        Assert.Contains(Engine.Texts(), t => t.text == "Rested");
+    }
+
+    [Fact]
     public void InventoryOpensWithTab()
     {
         Load();
