@@ -234,7 +234,12 @@ public sealed class Inventory
         m_onChanged?.Invoke();
     }
 
-    public void RemoveItem(ItemDrop.ItemData item) => RemoveItem(item, item.m_stack);
+    // Takes the whole stack out of the grid; the item keeps its count, to be put elsewhere.
+    public void RemoveItem(ItemDrop.ItemData item)
+    {
+        m_inventory.Remove(item);
+        m_onChanged?.Invoke();
+    }
 
     public void RemoveItem(string name, int amount)
     {
