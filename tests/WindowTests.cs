@@ -1,0 +1,37 @@
+using System.Linq;
+using RuneChartUI.Ui;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace RuneChartUI.Tests;
+
+// The plug-in's windows over the game's, loaded through Plugin and used as a player would.
+[Collection("host")]
+public class WindowTests
+{
+    private static Component Text(string text) => Engine.Texts().First(t => t.text == text);
+
+    [Fact]
+    public void InventoryMovesAStackFromTheChestAndCrafts()
+    {
+        var world = PluginTests.Load();
+        Engine.Step();
+        world.LookAt(world.Chest);
+        Engine.PressKey(Key.E);
+        Engine.Step();
+        Engine.Click(Engine.Named("Slot").Skip(32).First().transform);
+        Engine.Click(Engine.Named("Slot").ElementAt(3).transform);
+        Engine.Step();
+        Assert.Equal(12, world.Player.GetInventory().CountItems("Stone"));
+        Assert.Equal(0, world.Chest.GetInventory().CountItems("Stone"));
+
+        int wood = world.Player.GetInventory().CountItems("Wood"), clubs = world.Player.GetInventory().CountItems("Club");
+        Engine.Click(Text("Club"));
+        Engine.Step();
+        Engine.Click(Engine.Texts().Last(t => t.text == "Craft"));
+        Engine.Step(150);
+        Assert.Equal(clubs + 1, world.Player.GetInventory().CountItems("Club"));
+        Assert.Equal(wood - 6, world.Player.GetInventory().CountItems("Wood"));
+    }
+}
