@@ -34,4 +34,26 @@ public class WindowTests
         Assert.Equal(clubs + 1, world.Player.GetInventory().CountItems("Club"));
         Assert.Equal(wood - 6, world.Player.GetInventory().CountItems("Wood"));
     }
+
+    [Fact]
+    public void EscapeMenuPressesTheGamesButtonsAndGivesItsDialogsBack()
+    {
+        var world = PluginTests.Load();
+        Engine.Step();
+        Engine.PressKey(Key.Escape);
+        Engine.Step();
+        Assert.False(Engine.Shown(world.Menu.m_menuDialog));
+        Engine.Click(Text("Players"));
+        Engine.Step();
+        Assert.True(world.Menu.PlayerListActive);
+        Assert.True(Engine.Shown(world.Menu.m_menuDialog));
+        Assert.DoesNotContain(Engine.Texts(), t => t.text == "MENU");
+        world.Menu.m_playerList.SetActive(false);
+        Engine.Step();
+        Engine.Click(Text("Continue"));
+        Engine.Step();
+        Assert.False(Menu.IsVisible());
+        var group = world.Menu.m_menuDialog.GetComponent<CanvasGroup>();
+        Assert.True(group == null || group.alpha == 1f);
+    }
 }
