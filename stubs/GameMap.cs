@@ -1,6 +1,6 @@
 // Stand-in for the game's map (Minimap; global namespace): the small and large map images over the
 // explored texture, pins with their icon filter, zoom and centring, and the game's pin naming prompt.
-// M opens and closes the large map; a double click on it places a pin and asks for its name.
+// M opens and closes the large map; a double click on it (the topmost under the pointer) places a pin and asks for its name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,7 +95,7 @@ public sealed class Minimap : MonoBehaviour
         CenterMap(player.transform.position + m_mapOffset);
         var mouse = Mouse.current;
         if (mouse != null && mouse.leftButton.wasPressedThisFrame && m_namePin == null
-            && RectTransformUtility.RectangleContainsScreenPoint(m_mapImageLarge.rectTransform, mouse.position.ReadValue(), null))
+            && Engine.Pointed == m_mapImageLarge.gameObject)
         {
             if (Time.time - m_lastClick < .5f) ShowPinNameInput(ScreenToWorldPoint(mouse.position.ReadValue()));
             m_lastClick = Time.time;

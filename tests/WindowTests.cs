@@ -1,7 +1,9 @@
 using System.Linq;
+using RuneChartUI.Map;
 using RuneChartUI.Ui;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RuneChartUI.Tests;
@@ -55,5 +57,41 @@ public class WindowTests
         Assert.False(Menu.IsVisible());
         var group = world.Menu.m_menuDialog.GetComponent<CanvasGroup>();
         Assert.True(group == null || group.alpha == 1f);
+    }
+
+    // The button that holds an icon of the given sprite, as the map's chips and the pin dialog's types do.
+    private static Component ButtonWithIcon(string sprite) =>
+        Engine.Named("Button").Select(b => b.transform).Last(b => b.GetComponentsInChildren<Image>().Any(i => i.sprite != null && i.sprite.name == sprite));
+
+    [Fact]
+    public void MapChipTogglesTheGamesFilterAndTheDialogNamesANewPin()
+    {
+        var world = PluginTests.Load();
+        Engine.Step();
+        Engine.PressKey(Key.M);
+        Engine.Step();
+        int eikthyr = Engine.Texts().Count(t => t.text == "Eikthyr");
+        Engine.Click(ButtonWithIcon("mapicon_boss"));
+        Engine.Step();
+        Assert.False(GameMap.TypeVisible(world.Map, Minimap.PinType.Boss));
+        Assert.Equal(eikthyr - 1, Engine.Texts().Count(t => t.text == "Eikthyr"));
+
+        int pins = world.Map.GetPins().Count;
+        world.Map.ShowPinNameInput(new Vector3(50f, 0f, 50f));
+        Engine.Step();
+        Assert.False(world.Map.m_nameInput.activeSelf);
+        Engine.Type("Mine");
+        Engine.Click(ButtonWithIcon("mapicon_icon2"));
+        Engine.Click(Text("Save"));
+        Engine.Step();
+        var pin = world.Map.GetPins().Last();
+        Assert.Equal(("Mine", Minimap.PinType.Icon2), (pin.m_name, pin.m_type));
+        Assert.Contains(Engine.Texts(), t => t.text == "Mine");
+
+        world.Map.ShowPinNameInput(new Vector3(80f, 0f, 50f));
+        Engine.Step();
+        Engine.PressKey(Key.Escape);
+        Engine.Step();
+        Assert.Equal(pins + 1, world.Map.GetPins().Count);
     }
 }

@@ -68,7 +68,17 @@ Mouse.current.rightButton.Release();
 
 Engine.PressKey(Key.M);
 Engine.Step();
-Show("Large map (M)", "RuneChart UI Map");
+Mouse.current.MoveTo(Engine.ScreenRect(world.Map.m_mapImageLarge).center + new Vector2(150f, -80f));
+for (int click = 0; click < 2; click++)
+{
+    Mouse.current.leftButton.Press();
+    Engine.Step();
+    Mouse.current.leftButton.Release();
+}
+Engine.Type("Mine");
+Engine.Click(Engine.Texts().First(t => t.text == "Save"));
+Engine.Step();
+Show("Large map (M), a pin named \"Mine\" by a double click", "RuneChart UI Map");
 Engine.PressKey(Key.M);
 
 world.LookAt(world.Smelter);
