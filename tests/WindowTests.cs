@@ -94,4 +94,28 @@ public class WindowTests
         Engine.Step();
         Assert.Equal(pins + 1, world.Map.GetPins().Count);
     }
+
+    [Fact]
+    public void StationPanelShowsTheSmelterOrTheFireLookedAt()
+    {
+        var world = PluginTests.Load();
+        // The player looks at a part of the smelter, whose parent is the station.
+        var part = new GameObject("collider");
+        part.transform.SetParent(world.Smelter.transform);
+        world.LookAt(part.transform);
+        Engine.Step(2);
+        Assert.Contains(Engine.Texts(), t => t.text == "Copper ore  ×2");
+        Assert.Contains(Engine.Texts(), t => t.text == "Fuel  5/20");
+        world.LookAt(world.Fire);
+        Engine.Step(2);
+        Assert.Contains(Engine.Texts(), t => t.text == "Fuel  4/10");
+        Assert.Contains(Engine.Texts(), t => t.text.StartsWith("Burning"));
+        Engine.PressKey(Key.Tab);
+        Engine.Step();
+        Assert.DoesNotContain(Engine.Texts(), t => t.text.StartsWith("Fuel"));
+        Engine.PressKey(Key.Tab);
+        world.LookAt(null);
+        Engine.Step(2);
+        Assert.DoesNotContain(Engine.Texts(), t => t.text.StartsWith("Fuel"));
+    }
 }
