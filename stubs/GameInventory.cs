@@ -212,8 +212,10 @@ public sealed class InventoryGui : MonoBehaviour
     private void OnDropOutside()
     {
         if (m_dragItem == null) return;
+        var dropped = m_dragItem.Clone();
+        dropped.m_stack = m_dragAmount;
         m_dragInventory.RemoveItem(m_dragItem, m_dragAmount);
-        m_dropped.Add(m_dragItem);
+        m_dropped.Add(dropped);
         SetupDragItem(null, null, 1);
     }
 

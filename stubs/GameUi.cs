@@ -12,7 +12,7 @@ public static class GameUi
     {
         var go = new GameObject(name, typeof(RectTransform), typeof(Canvas));
         Stretch((RectTransform)go.transform);
-        return go.AddComponent<T>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
     public static RectTransform Panel(Transform parent, string name, Vector2 position, Vector2 size, Color? color = null)

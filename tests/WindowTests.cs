@@ -57,6 +57,22 @@ public class WindowTests
         Assert.False(Menu.IsVisible());
         var group = world.Menu.m_menuDialog.GetComponent<CanvasGroup>();
         Assert.True(group == null || group.alpha == 1f);
+
+        // The game's popup behind Exit and Logout is answered, and No gives the plug-in's menu back.
+        Engine.PressKey(Key.Escape);
+        Engine.Step();
+        Engine.Click(Text("Exit"));
+        Engine.Step();
+        Engine.Click(Text("No"));
+        Engine.Step();
+        Assert.False(world.Menu.m_quit);
+        Assert.Contains(Engine.Texts(), t => t.text == "MENU");
+        Engine.Click(Text("Logout"));
+        Engine.Step();
+        Engine.Click(Text("Yes"));
+        Engine.Step();
+        Assert.True(world.Menu.m_loggedOut);
+        Assert.False(Menu.IsVisible());
     }
 
     // The button that holds an icon of the given sprite, as the map's chips and the pin dialog's types do.
