@@ -17,6 +17,11 @@ namespace UnityEngine
     public enum RenderTextureFormat { ARGB32 }
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
+    public sealed class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Object
     {
         private static int _nextId;
@@ -42,6 +47,7 @@ namespace UnityEngine
 
         // As in Unity, Destroy takes effect at the end of the frame.
         public static void Destroy(Object obj) { if (obj is not null) Engine.PendingDestroy.Add(obj); }
+        public static void DestroyImmediate(Object obj) { if (obj is not null) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target) { }
     }
 
@@ -123,7 +129,13 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        private GameObject _gameObject;
+        // As in Unity, a destroyed component no longer reaches its object.
+        public GameObject gameObject
+        {
+            get => Destroyed ? throw new MissingReferenceException("The " + GetType().Name + " has been destroyed.") : _gameObject;
+            internal set => _gameObject = value;
+        }
         public Transform transform => gameObject.transform;
         public new string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -131,7 +143,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public override string ToString() => gameObject != null ? gameObject.name : base.ToString();
+        public override string ToString() => _gameObject != null ? _gameObject.name : base.ToString();
     }
 
     public class Behaviour : Component

@@ -76,6 +76,18 @@ public class PluginTests
     }
 
     [Fact]
+    public void APanelHiddenAgainInTheFrameItWasGivenBackStaysHidden()
+    {
+        var panel = new GameObject("Panel");
+        Hide.Off(panel);
+        Engine.Step();
+        Hide.On(panel);
+        Hide.Off(panel);
+        Engine.Step();
+        Assert.False(Engine.Shown(panel.transform));
+    }
+
+    [Fact]
     public void APartSwitchedOffGivesTheGameItsWindow()
     {
         var world = Load();

@@ -35,6 +35,18 @@ public class WindowTests
         Engine.Step(150);
         Assert.Equal(clubs + 1, world.Player.GetInventory().CountItems("Club"));
         Assert.Equal(wood - 6, world.Player.GetInventory().CountItems("Wood"));
+
+        // A new inventory screen, as after loading another world: the window is built for it anew.
+        world.Inventory.Hide();
+        Object.Destroy(world.Inventory.gameObject);
+        world.Inventory = GameUi.Make<InventoryGui>("InventoryGui");
+        Engine.Step();
+        Engine.PressKey(Key.E);
+        Engine.Step();
+        Engine.Click(Engine.Named("Slot").ElementAt(3).transform);
+        Engine.Click(Engine.Named("Slot").Skip(32).First().transform);
+        Engine.Step();
+        Assert.Equal(12, world.Chest.GetInventory().CountItems("Stone"));
     }
 
     [Fact]

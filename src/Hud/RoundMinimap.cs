@@ -200,9 +200,11 @@ namespace RuneChartUI.Hud
                 return;
             }
 
-            // The texture is made again if it was never made, or if IsCreated reports it lost.
+            // The texture is made again if it was never made, or if IsCreated reports it lost; a
+            // lost one is destroyed first, as nothing else ever frees it.
             if (_texture == null || !_texture.IsCreated())
             {
+                if (_texture != null) UnityEngine.Object.Destroy(_texture);
                 _texture = new RenderTexture(TextureSize, TextureSize, 0, RenderTextureFormat.ARGB32)
                 {
                     name = "RuneChart UI minimap",

@@ -246,7 +246,8 @@ namespace RuneChartUI.InventoryUi
 
             _containerButtonRow = Widgets.Holder(_panel, "Container buttons");
             // Refresh places these right to left from the last entry, so the visible left-to-right
-            // order follows this list order.
+            // order follows this list order. A rebuild starts the list afresh.
+            _containerButtons.Clear();
             _containerButtons.Add(new Mirror(_containerButtonRow, () => gui.m_takeAllButton, string.Empty, 15f));
             _containerButtons.Add(new Mirror(_containerButtonRow, () => gui.m_stackAllButton, string.Empty, 15f));
             _containerButtons.Add(new Mirror(_containerButtonRow, () => gui.m_dropButton, string.Empty, 15f));

@@ -204,6 +204,7 @@ namespace RuneChartUI.Stations
                 y += 4f;
                 Widgets.Place(_fuelRow, new Vector2(12f, -y), new Vector2(236f, 30f), Anchor.TopLeft);
                 _fuelIcon.sprite = smelter.m_fuelItem.m_itemData.GetIcon();
+                _fuelIcon.enabled = true;
                 // Fuel is floored for display, so 7.6 of 20 reads "7/20".
                 _fuelText.text = UiText.Fuel(cs) + "  " + Mathf.FloorToInt(fuel).ToString(CultureInfo.InvariantCulture) + "/" + smelter.m_maxFuel.ToString(CultureInfo.InvariantCulture);
                 _fuelBar.Set(HudMath.Fraction(fuel, smelter.m_maxFuel));

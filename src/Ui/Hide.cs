@@ -61,7 +61,8 @@ namespace RuneChartUI.Ui
             if (group == null) return;
             if (saved.Added)
             {
-                Object.Destroy(group);
+                // At once, so an Off later this frame adds and records a group of its own.
+                Object.DestroyImmediate(group);
                 return;
             }
             group.alpha = saved.Alpha;

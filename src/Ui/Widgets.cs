@@ -254,8 +254,10 @@ namespace RuneChartUI.Ui
         public static Hover Hover(GameObject go)
         {
             // Reuses an existing Hover so repeated calls do not stack components that would each
-            // raise their own events.
-            return go.GetComponent<Hover>() ?? go.AddComponent<Hover>();
+            // raise their own events. Unity's own null test, as ?? would take the editor's
+            // placeholder for a missing component.
+            Hover hover = go.GetComponent<Hover>();
+            return hover != null ? hover : go.AddComponent<Hover>();
         }
 
         public static void Clear(Transform parent)
