@@ -77,7 +77,7 @@ internal sealed class HudPart : Part
 
         if (_root == null)
         {
-            _root = Overlay.Create("HUD", 50);
+            _root = Overlay.Create("HUD", Overlay.Hud);
             _builtEnabled.Clear();
             foreach (var widget in _widgets)
             {

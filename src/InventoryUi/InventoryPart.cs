@@ -199,7 +199,7 @@ namespace RuneChartUI.InventoryUi
         private void Build(InventoryGui gui)
         {
             bool cs = Plugin.Cs;
-            _root = Overlay.Create("Inventory", 31000);
+            _root = Overlay.Create("Inventory", Overlay.Window);
             _panel = Widgets.Box(_root, "Inventory", Style.Panel, true);
             // Starting size only. Refresh resizes the panel every frame.
             Widgets.Place(_panel, Vector2.zero, new Vector2(1200f, 700f), Anchor.Center);

@@ -143,7 +143,7 @@ namespace RuneChartUI.Map
         private void Build()
         {
             bool cs = Plugin.Cs;
-            _root = U.Overlay.Create("Map", 31000);
+            _root = U.Overlay.Create("Map", U.Overlay.Window);
 
             _frame = U.Widgets.Holder(_root, "Frame");
             U.Style.Outline(_frame, U.Style.Edge, 0);

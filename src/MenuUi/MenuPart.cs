@@ -71,7 +71,7 @@ namespace RuneChartUI.MenuUi
 
         private void Build(Menu menu)
         {
-            _root = Overlay.Create("Menu", 31500);
+            _root = Overlay.Create("Menu", Overlay.Menu);
             // Full-screen black shade at 45% alpha that dims the game behind the panel.
             Widgets.Stretch(Widgets.Box(_root, "Shade", new Color(0f, 0f, 0f, 0.45f), false), 0f);
             _panel = Widgets.Box(_root, "Menu", Style.Panel);

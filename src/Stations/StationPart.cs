@@ -105,7 +105,7 @@ namespace RuneChartUI.Stations
 
         private void Build()
         {
-            _root = Overlay.Create("Station", 60);
+            _root = Overlay.Create("Station", Overlay.Station);
             _panel = Widgets.Box(_root, "Station", Style.PanelSoft);
             _panel.GetComponent<Image>().raycastTarget = false;
             Style.Outline(_panel, Style.EdgeSoft, 0f);
