@@ -85,7 +85,7 @@ namespace RuneChartUI.Core
             float rel = HudMath.Normalize(bearing - heading);
             // With halfFov 60, a normalized relative angle of 30 gives 0.5, and -60 gives -1,
             // still in view because only a larger magnitude is cut; 75 gives null.
-            return Math.Abs(rel) > halfFov ? null : (float?)(rel / halfFov);
+            return Math.Abs(rel) > halfFov ? null : rel / halfFov;
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ internal static class StationMath
 
     /// <summary>Null only for a true infinite-fuel unit; an empty finite fire returns a real 0s.</summary>
     public static float? FireSeconds(float fuel, float secPerFuel, bool infinite) =>
-        infinite ? null : (float?)(fuel <= 0f ? 0f : fuel * secPerFuel);
+        infinite ? null : fuel <= 0f ? 0f : fuel * secPerFuel;
 
     /// <summary>Collapses the item list into (item, count) pairs in first-seen order; empty ids are skipped.</summary>
     public static List<(string Item, int Count)> CountQueue(IEnumerable<string> items)

@@ -48,12 +48,12 @@ namespace RuneChartUI.Hud
         /// </summary>
         private readonly List<(GuiBar bar, Color original)> _barColors = new List<(GuiBar, Color)>();
 
-        private RuneChartUI.Ui.UiBar _health;
-        private RuneChartUI.Ui.UiBar _eitr;
-        private RuneChartUI.Ui.UiBar _adrenaline;
+        private UiBar _health;
+        private UiBar _eitr;
+        private UiBar _adrenaline;
         private TextMeshProUGUI _adrenalineText;
-        private readonly List<(RectTransform frame, Image icon, TextMeshProUGUI text, RuneChartUI.Ui.UiBar bar)> _foods =
-            new List<(RectTransform, Image, TextMeshProUGUI, RuneChartUI.Ui.UiBar)>();
+        private readonly List<(RectTransform frame, Image icon, TextMeshProUGUI text, UiBar bar)> _foods =
+            new List<(RectTransform, Image, TextMeshProUGUI, UiBar)>();
         private TextMeshProUGUI _healthText;
 
         public string Name => "Vitals";
@@ -95,7 +95,7 @@ namespace RuneChartUI.Hud
                 Image icon = Widgets.Icon(frame, 30f);
                 Widgets.Place(icon.rectTransform, Vector2.zero, new Vector2(30f, 30f), Anchor.Center);
 
-                RuneChartUI.Ui.UiBar bar = Widgets.Bar(frame, Style.Gold);
+                UiBar bar = Widgets.Bar(frame, Style.Gold);
                 Widgets.Place(bar.Root, new Vector2(0f, 2f), new Vector2(32f, 3f), Anchor.BottomCenter);
 
                 // The timer text is parented to the root, not the frame, so it sits to the right
@@ -142,7 +142,7 @@ namespace RuneChartUI.Hud
             List<Player.Food> foods = player.GetFoods();
             for (int i = 0; i < _foods.Count; i++)
             {
-                (RectTransform frame, Image icon, TextMeshProUGUI text, RuneChartUI.Ui.UiBar bar) = _foods[i];
+                (RectTransform frame, Image icon, TextMeshProUGUI text, UiBar bar) = _foods[i];
                 // Slot i shows the game's food i. Slots past the end of the list, or with a null
                 // entry or item, are hidden along with their text.
                 bool showing = i < foods.Count && foods[i]?.m_item != null;

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
@@ -43,14 +44,14 @@ static class GameCrafting
     private static readonly PropertyInfo CanCraftProperty = AccessTools.Property(PairType, "CanCraft");
 
     // Rebuilt every frame, so the list is reused rather than reallocated.
-    private static readonly System.Collections.Generic.List<(Recipe recipe, ItemDrop.ItemData backing, bool canCraft)>
-        Scratch = new System.Collections.Generic.List<(Recipe, ItemDrop.ItemData, bool)>();
+    private static readonly List<(Recipe recipe, ItemDrop.ItemData backing, bool canCraft)>
+        Scratch = new List<(Recipe, ItemDrop.ItemData, bool)>();
 
     /// <summary>
     /// The list the game computed, in the order it shows it in. Empty when there is nothing to
     /// craft.
     /// </summary>
-    public static System.Collections.Generic.IReadOnlyList<(Recipe recipe, ItemDrop.ItemData backing, bool canCraft)> Available(InventoryGui gui)
+    public static IReadOnlyList<(Recipe recipe, ItemDrop.ItemData backing, bool canCraft)> Available(InventoryGui gui)
     {
         // Every call returns this same list and the next call clears it, so callers must copy what
         // they keep, as Crafting does into its rows.

@@ -55,19 +55,19 @@ namespace RuneChartUI.InventoryUi
         private RectTransform _panel;
         private GridView _player;
         private GridView _container;
-        private TMPro.TextMeshProUGUI _title;
-        private TMPro.TextMeshProUGUI _stats;
+        private TextMeshProUGUI _title;
+        private TextMeshProUGUI _stats;
         private UiBar _weight;
         private RectTransform _armorBox;
-        private TMPro.TextMeshProUGUI _armorValue;
-        private TMPro.TextMeshProUGUI _containerTitle;
-        private TMPro.TextMeshProUGUI _containerSlots;
-        private TMPro.TextMeshProUGUI _slotsLine;
+        private TextMeshProUGUI _armorValue;
+        private TextMeshProUGUI _containerTitle;
+        private TextMeshProUGUI _containerSlots;
+        private TextMeshProUGUI _slotsLine;
         private Button _pvp;
         private RectTransform _containerButtonRow;
         private readonly List<Mirror> _containerButtons = new List<Mirror>();
         private Image _dragIcon;
-        private TMPro.TextMeshProUGUI _dragCount;
+        private TextMeshProUGUI _dragCount;
         /// <summary>
         /// Grid and cell where the left button went down, compared on release to tell a click from
         /// a drag to another cell. (null, -1, -1) means no press.
