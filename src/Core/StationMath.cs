@@ -17,16 +17,16 @@ internal static class StationMath
     /// </summary>
     public static float? SmelterSeconds(int queue, float secPerProduct, float bakeTimer, float fuel, int fuelPerProduct, bool usesFuel)
     {
-        int flaming = queue;
+        int processable = queue;
         if (usesFuel)
         {
             int byFuel = fuelPerProduct > 0 ? (int)Math.Floor(fuel / fuelPerProduct) : queue;
             // With queue 5, fuel 7 and 2 fuel per product, only 3 products can burn; at 30 s each
             // with 10 s already baked, 80 s remain. A non-positive fuel cost leaves the queue
             // unlimited.
-            flaming = Math.Min(queue, byFuel);
+            processable = Math.Min(queue, byFuel);
         }
-        return flaming <= 0 ? null : Math.Max(0f, flaming * secPerProduct - bakeTimer);
+        return processable <= 0 ? null : Math.Max(0f, processable * secPerProduct - bakeTimer);
     }
 
     /// <summary>Null only for a true infinite-fuel unit; an empty finite fire returns a real 0s.</summary>

@@ -194,9 +194,9 @@ internal sealed class Compass : IHudWidget
       _offsets.Add(g.Offset);
     }
 
-    // The 120 px label width is converted to offset units (120 / 238 ≈ 0.50), and told[i] belongs
-    // to sorted group i because _offsets follows the sorted order.
-    bool[] told = CompassMath.LabelsShown(_offsets, LabelWidth / 238);
+    // The 120 px label width is converted to offset units (120 / 238 ≈ 0.50), and labelled[i]
+    // belongs to sorted group i because _offsets follows the sorted order.
+    bool[] labelled = CompassMath.LabelsShown(_offsets, LabelWidth / (Width / 2 - 12));
 
     int shown = 0;
     foreach (CompassGroup g in sorted)
@@ -221,7 +221,7 @@ internal sealed class Compass : IHudWidget
 
       // shown has already been incremented, so shown - 1 is this group's index; a pin with no name
       // shows only its distance.
-      m.label.text = told[shown - 1]
+      m.label.text = labelled[shown - 1]
         ? (string.IsNullOrEmpty(name) ? string.Empty : name + "\n") + Format.Distance(g.Nearest.Distance)
         : string.Empty;
     }

@@ -89,11 +89,11 @@ internal sealed class Inspiration : IHudWidget
         _icon.gameObject.SetActive(effect.m_icon != null);
         var title = Localization.instance != null
             ? Localization.instance.Localize(effect.m_name) : effect.m_name;
-        var icon = effect.GetIconText();
-        icon = string.IsNullOrEmpty(icon) ? string.Empty : Localization.instance != null
-            ? Localization.instance.Localize(icon) : icon;
+        var iconText = effect.GetIconText();
+        iconText = string.IsNullOrEmpty(iconText) ? string.Empty : Localization.instance != null
+            ? Localization.instance.Localize(iconText) : iconText;
         // Any icon text is appended after two spaces.
-        _name.text = string.IsNullOrEmpty(icon) ? title : title + "  " + icon;
+        _name.text = string.IsNullOrEmpty(iconText) ? title : title + "  " + iconText;
 
         // The slot's own label is the single place the mod's percentage exists.
         var shown = _progress != null && !string.IsNullOrEmpty(_progress.text);

@@ -149,7 +149,7 @@ sealed class Crafting
         _station.text = station != null ? UiText.Station(cs, Localization.instance.Localize(station.m_name),
             station.GetLevel()) : UiText.HandCraft(cs);
 
-        IReadOnlyList<(Recipe recipe, ItemDrop.ItemData backing, bool known)> available =
+        IReadOnlyList<(Recipe recipe, ItemDrop.ItemData backing, bool canCraft)> available =
             GameCrafting.Available(gui);
 
         // Rows are rebuilt only when the recipes or items differ by position. A change in the
@@ -169,8 +169,8 @@ sealed class Crafting
             // Selection wins over hover, and hover wins over the plain card colour.
             row.back.color = current ? Style.Selected : _rowHovers[i].Inside ? Style.Button : Style.Card;
             // available and _rows have the same length here, because a differing count made
-            // Changed rebuild above. The third flag dulls the name of rows it marks false.
-            row.name.color = available[i].known ? Style.Body : Style.Quiet;
+            // Changed rebuild above. A recipe that cannot be crafted gets a dull name.
+            row.name.color = available[i].canCraft ? Style.Body : Style.Quiet;
 
             if (_rowHovers[i].Inside && row.recipe.m_item != null)
             {
@@ -308,7 +308,7 @@ sealed class Crafting
         return false;
     }
 
-    private void Rebuild(IReadOnlyList<(Recipe recipe, ItemDrop.ItemData backing, bool known)> available,
+    private void Rebuild(IReadOnlyList<(Recipe recipe, ItemDrop.ItemData backing, bool canCraft)> available,
                          InventoryGui gui)
     {
         // Old rows go with the content, and both parallel lists restart empty so their indexes
@@ -324,7 +324,7 @@ sealed class Crafting
             // Copied on each pass so every click handler keeps its own position; the for loop's
             // variable would be shared by all the closures.
             int index = i;
-            (Recipe recipe, ItemDrop.ItemData backing, bool known) = available[i];
+            (Recipe recipe, ItemDrop.ItemData backing, bool canCraft) = available[i];
             // Upgrade rows take the item held, craft rows fall back to the product, and a row with
             // neither uses the recipe's own name.
             ItemDrop.ItemData data = backing ?? recipe.m_item?.m_itemData;

@@ -348,9 +348,9 @@ namespace RuneChartUI.InventoryUi
             Widgets.Place(CraftArea, new Vector2(-Pad, -Pad), new Vector2(CraftWidth, _panel.sizeDelta.y - Pad - Footer), Anchor.TopRight);
 
             // Stats.
-            Inventory inv2 = player.GetInventory();
+            Inventory playerInventory = player.GetInventory();
             float maxCarry = player.GetMaxCarryWeight();
-            float carry = inv2.GetTotalWeight();
+            float carry = playerInventory.GetTotalWeight();
             _armorValue.text = Mathf.RoundToInt(player.GetBodyArmor()).ToString(CultureInfo.InvariantCulture);
             // Centred over the player grid: x is the grid's midpoint and the pivot is set to
             // top-centre.
@@ -368,7 +368,7 @@ namespace RuneChartUI.InventoryUi
             _weight.Root.pivot = new Vector2(1f, 1f);
             _weight.Set(HudMath.Fraction(carry, maxCarry));
 
-            _slotsLine.text = UiText.Slots(cs, inv2.NrOfItems(), inv2.GetWidth() * inv2.GetHeight());
+            _slotsLine.text = UiText.Slots(cs, playerInventory.NrOfItems(), playerInventory.GetWidth() * playerInventory.GetHeight());
 
             // Copies the game toggle's availability and state onto our button, which only reflects
             // it.

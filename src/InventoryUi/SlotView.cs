@@ -34,11 +34,9 @@ internal sealed class SlotView
   public SlotView(Transform parent, float size, Sprite placeholder = null)
   {
     Root = Widgets.Box(parent, "Slot", Style.Slot);
-    Graphic back = Root.GetComponent<Image>();
-    back.raycastTarget = false;
-    // This is the same Image as back, kept so Mark can switch the background between Slot and
-    // InUse.
+    // Kept so Mark can switch the background between Slot and InUse.
     _back = Root.GetComponent<Image>();
+    _back.raycastTarget = false;
     Style.Outline(Root, Style.EdgeSoft, 0f);
     // The outlines are read back by child index, so these two Outline calls must stay the first
     // children added to Root: the soft one becomes _edge at index 0 and the gold one becomes
@@ -143,15 +141,15 @@ internal sealed class SlotView
 
     // This is true for any item that uses durability, worn or not; only those items get the wear
     // bar and a material edge.
-    bool damaged = item.m_shared.m_useDurability;
-    _durability.Root.gameObject.SetActive(damaged);
-    if (damaged)
+    bool durable = item.m_shared.m_useDurability;
+    _durability.Root.gameObject.SetActive(durable);
+    if (durable)
     {
       _durability.Set(HudMath.Fraction(item.m_durability, item.GetMaxDurability()));
     }
 
     // For gear that wears, the slot edge carries the material the item is made of.
-    Color material = damaged
+    Color material = durable
       ? Style.Of(ItemMaterial.Of(item.m_dropPrefab != null ? item.m_dropPrefab.name : null))
       : Style.EdgeSoft;
 

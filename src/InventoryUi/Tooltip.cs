@@ -77,12 +77,11 @@ internal static class Tooltip
       _bodyHeight = _body.GetPreferredValues(_body.text, Width - Pad * 2, 0f).y;
     }
 
-    float w = Width;
     // This is 46 px above the body for the name, plus the body and a bottom pad, so a 200 px body
     // gives 262.
     float h = 46f + _bodyHeight + Pad;
 
-    Widgets.Place(_body.rectTransform, new Vector2(Pad, -46f), new Vector2(w - Pad * 2, _bodyHeight),
+    Widgets.Place(_body.rectTransform, new Vector2(Pad, -46f), new Vector2(Width - Pad * 2, _bodyHeight),
       Anchor.TopLeft);
 
     Vector2 size = Overlay.Size(_root);
@@ -101,12 +100,12 @@ internal static class Tooltip
     float slotRight = b.x + size.x / 2f;
     float slotTop = size.y / 2f - b.y;
 
-    float x = RuneChartUI.Core.GridLayout.TooltipX(slotRight, slotLeft, w, size.x);
+    float x = RuneChartUI.Core.GridLayout.TooltipX(slotRight, slotLeft, Width, size.x);
     // Pulled back on the short side instead of letting the panel run off the
     // end of the screen.
     float y = Mathf.Clamp(slotTop, 8f, Mathf.Max(8f, size.y - h - 8f));
 
-    Widgets.Place(_panel, new Vector2(Mathf.Max(8f, x), -y), new Vector2(w, h), Anchor.TopLeft);
+    Widgets.Place(_panel, new Vector2(Mathf.Max(8f, x), -y), new Vector2(Width, h), Anchor.TopLeft);
 
     // Moving the panel to the end of its siblings makes it draw over the slots.
     _panel.SetAsLastSibling();

@@ -17,7 +17,7 @@ using U = RuneChartUI.Ui;
 
 namespace RuneChartUI.Map
 {
-    /// <summary>UiConfig.Map が有効な間、ゲームの大地図を置き換える地図ツール。</summary>
+    /// <summary>The map tool that stands in for the game's large map while UiConfig.Map is on.</summary>
     internal sealed class MapPart : U.Part
     {
         /// <summary>
@@ -68,7 +68,7 @@ namespace RuneChartUI.Map
             // Built lazily here, after the font check above, and only once.
             if (_root == null) Build();
 
-            // ゲーム地図・ピン画像を非表示にして、テクスチャだけ自前化
+            // The game's map and pin images are hidden; only its texture is kept, under our own drawing.
             U.Hide.Off(map.m_largeRoot);
             // The map image stays visible because it still supplies the texture and the rectangle
             // that MapRect measures; Close undoes these calls with On and Release.
@@ -86,7 +86,7 @@ namespace RuneChartUI.Map
                 U.Anchor.BottomLeft);
             U.Widgets.Place(_pinLayer, new Vector2(r.x, r.y), new Vector2(r.width, r.height), U.Anchor.BottomLeft);
 
-            // ---- 大見出しは一つ ----
+            // ---- One large heading ----
             U.Widgets.Place(_infoBox, new Vector2(r.x + 14, r.yMax - 14), new Vector2(InfoWidth, 40), U.Anchor.BottomLeft);
             // Changing the pivot after Place makes the given point the box's top-left corner, so
             // the box hangs 14 px below the map's top edge.
@@ -95,7 +95,7 @@ namespace RuneChartUI.Map
                 new Vector2(Mathf.Max(100, r.width - InfoWidth - 42), 40), U.Anchor.BottomLeft);
             _chipsRow.pivot = new Vector2(0, 1);
 
-            // ---- 操作説明と拡大縮小は大見出しの下 ----
+            // ---- Hints and zoom below the heading ----
             float hintsW = Mathf.Min(_hints.preferredWidth + 28, r.width * 0.65f);
             U.Widgets.Place(_hintsBox, new Vector2(r.x + 14, r.y + 14), new Vector2(hintsW, 40), U.Anchor.BottomLeft);
             U.Widgets.Place(_zoomBox, new Vector2(r.xMax - 14, r.y + 14), new Vector2(150, 40), U.Anchor.BottomLeft);
@@ -158,17 +158,17 @@ namespace RuneChartUI.Map
             // entries, so it makes no per-tick widget objects.
             for (int i = 0; i < MaxPins; i++)
             {
-                var h = U.Widgets.Holder(_pinLayer, "Pin");
-                var img = U.Widgets.Icon(h, PinSize);
+                var holder = U.Widgets.Holder(_pinLayer, "Pin");
+                var img = U.Widgets.Icon(holder, PinSize);
                 U.Widgets.Place(img.rectTransform, Vector2.zero, new Vector2(PinSize, PinSize), U.Anchor.Center);
-                var name = U.Widgets.Label(h, string.Empty, 13, U.Style.Body, TextAlignmentOptions.Top);
+                var name = U.Widgets.Label(holder, string.Empty, 13, U.Style.Body, TextAlignmentOptions.Top);
                 name.fontStyle = FontStyles.Bold;
                 U.Style.Outlined(name);
                 // With a top-center pivot, the name hangs just below the icon.
                 U.Widgets.Place(name.rectTransform, new Vector2(0, -PinSize / 2 - 1), new Vector2(200, 18), U.Anchor.Center);
                 name.rectTransform.pivot = new Vector2(0.5f, 1);
-                h.gameObject.SetActive(false);
-                _pins.Add((h, img, name));
+                holder.gameObject.SetActive(false);
+                _pins.Add((holder, img, name));
             }
             // The arrow is a later sibling than every pin, and DrawPins also moves it to the end
             // each tick.
@@ -197,8 +197,8 @@ namespace RuneChartUI.Map
             U.Widgets.Place((RectTransform)minus.transform, new Vector2(0, 0), new Vector2(40, 40), U.Anchor.BottomLeft);
             var plus = U.Widgets.MakeButton(_zoomBox, "+", () => Zoom(1f / ZoomStep), 20);
             U.Widgets.Place((RectTransform)plus.transform, new Vector2(46, 0), new Vector2(40, 40), U.Anchor.BottomLeft);
-            var all = U.Widgets.MakeButton(_zoomBox, "◎", ToPlayer, 20);
-            U.Widgets.Place((RectTransform)all.transform, new Vector2(92, 0), new Vector2(58, 40), U.Anchor.BottomLeft);
+            var center = U.Widgets.MakeButton(_zoomBox, "◎", ToPlayer, 20);
+            U.Widgets.Place((RectTransform)center.transform, new Vector2(92, 0), new Vector2(58, 40), U.Anchor.BottomLeft);
             // A click flips the game's toggle only when it exists and is interactable; the
             // button's color catches up on the next Tick.
             _share = U.Widgets.MakeButton(_root, UiText.SharePosition(cs), () =>
@@ -236,7 +236,7 @@ namespace RuneChartUI.Map
         {
             var uv = map.m_mapImageLarge.uvRect;
             int used = 0;
-            // ゲームのピンリストのまま描画する。
+            // Drawn straight from the game's own pin list.
             foreach (var p in GameMap.Pins(map))
             {
                 if (used >= _pins.Count) break;
@@ -245,28 +245,27 @@ namespace RuneChartUI.Map
                 var pos = MapMath.ToLocal(mx, my, uv.x, uv.y, uv.width, uv.height, rect.width, rect.height);
                 if (pos == null) continue;
                 // used counts the filled pool entries; the loop below hides the rest.
-                var e = _pins[used++];
-                e.h.gameObject.SetActive(true);
-                U.Widgets.Place(e.h, new Vector2(pos.Value.x, pos.Value.y), new Vector2(PinSize, PinSize), U.Anchor.BottomLeft);
-                e.h.pivot = new Vector2(0.5f, 0.5f);
-                e.icon.sprite = p.m_icon;
+                var entry = _pins[used++];
+                entry.root.gameObject.SetActive(true);
+                U.Widgets.Place(entry.root, new Vector2(pos.Value.x, pos.Value.y), new Vector2(PinSize, PinSize), U.Anchor.BottomLeft);
+                entry.root.pivot = new Vector2(0.5f, 0.5f);
+                entry.icon.sprite = p.m_icon;
                 // Checked pins get a 45% alpha icon and the quiet name color.
-                e.icon.color = p.m_checked ? new Color(1, 1, 1, 0.45f) : Color.white;
-                var nm = _names.Get(p.m_name);
-                e.name.text = nm;
-                e.name.color = p.m_checked ? U.Style.Quiet : U.Style.Body;
+                entry.icon.color = p.m_checked ? new Color(1, 1, 1, 0.45f) : Color.white;
+                entry.name.text = _names.Get(p.m_name);
+                entry.name.color = p.m_checked ? U.Style.Quiet : U.Style.Body;
             }
             // The activeSelf check avoids calling SetActive on entries that are already hidden.
             for (int i = used; i < _pins.Count; i++)
-                if (_pins[i].h.gameObject.activeSelf) _pins[i].h.gameObject.SetActive(false);
+                if (_pins[i].root.gameObject.activeSelf) _pins[i].root.gameObject.SetActive(false);
 
             var (px, py) = GameMap.WorldToMap(map, player.transform.position);
-            var pl = MapMath.ToLocal(px, py, uv.x, uv.y,
+            var playerAt = MapMath.ToLocal(px, py, uv.x, uv.y,
                 uv.width, uv.height, rect.width, rect.height);
-            _player.gameObject.SetActive(pl != null);
-            if (pl != null)
+            _player.gameObject.SetActive(playerAt != null);
+            if (playerAt != null)
             {
-                U.Widgets.Place(_player.rectTransform, new Vector2(pl.Value.x, pl.Value.y), new Vector2(20, 22), U.Anchor.BottomLeft);
+                U.Widgets.Place(_player.rectTransform, new Vector2(playerAt.Value.x, playerAt.Value.y), new Vector2(20, 22), U.Anchor.BottomLeft);
                 _player.rectTransform.pivot = new Vector2(0.5f, 0.5f);
                 // A yaw of 90 gives a z rotation of −90, which turns the arrow clockwise on
                 // screen.
@@ -275,7 +274,7 @@ namespace RuneChartUI.Map
             }
         }
 
-        private readonly List<(RectTransform h, Image icon, TextMeshProUGUI name)> _pins = new List<(RectTransform, Image, TextMeshProUGUI)>();
+        private readonly List<(RectTransform root, Image icon, TextMeshProUGUI name)> _pins = new List<(RectTransform, Image, TextMeshProUGUI)>();
 
         /// <summary>
         /// Counts the pins per type, leaving out player, ping and shout pins and any pins marked
@@ -302,42 +301,42 @@ namespace RuneChartUI.Map
             {
                 var type = (Minimap.PinType)t;
                 bool exists = counts[t] > 0;
-                if (!_chips.TryGetValue(type, out var c))
+                if (!_chips.TryGetValue(type, out var chip))
                 {
                     // A type with no pins and no chip yet gets no chip.
                     if (!exists) continue;
-                    var b = U.Widgets.MakeButton(_chipsRow, string.Empty, () =>
+                    var button = U.Widgets.MakeButton(_chipsRow, string.Empty, () =>
                     {
                         // type is declared inside the loop, so each lambda toggles its own type.
                         if (Minimap.instance != null) GameMap.ToggleFilter(Minimap.instance, type);
                     }, 14);
-                    var icon = U.Widgets.Icon(b.transform, 22);
+                    var icon = U.Widgets.Icon(button.transform, 22);
                     U.Widgets.Place(icon.rectTransform, new Vector2(8, 0), new Vector2(22, 22), U.Anchor.Left);
                     var sprite = GameMap.GetSprite(map, type);
                     // If the game has no sprite for the type, the chip falls back to the icon of
                     // the first pin of that type.
                     icon.sprite = sprite != null ? sprite : FirstIcon(map, type);
-                    var label = b.GetComponentInChildren<TextMeshProUGUI>();
+                    var label = button.GetComponentInChildren<TextMeshProUGUI>();
                     label.alignment = TextAlignmentOptions.MidlineLeft;
                     // The 34 px left margin clears the 22 px icon placed at x 8.
                     label.margin = new Vector4(34, 0, 6, 0);
-                    c = (b, icon, label);
-                    _chips[type] = c;
+                    chip = (button, icon, label);
+                    _chips[type] = chip;
                 }
-                c.b.gameObject.SetActive(exists);
+                chip.button.gameObject.SetActive(exists);
                 if (!exists) continue;
-                c.label.text = counts[t].ToString(CultureInfo.InvariantCulture);
+                chip.label.text = counts[t].ToString(CultureInfo.InvariantCulture);
                 bool vis = GameMap.TypeVisible(map, type);
                 // Types filtered out of the map are drawn dimmed.
-                c.icon.color = vis ? Color.white : new Color(1, 1, 1, 0.3f);
-                c.label.color = vis ? U.Style.Body : U.Style.Quiet;
-                c.b.GetComponent<Image>().color = vis ? U.Style.Button : U.Style.Well;
-                U.Widgets.Place((RectTransform)c.b.transform, new Vector2(x, 0), new Vector2(76, 36), U.Anchor.TopLeft);
+                chip.icon.color = vis ? Color.white : new Color(1, 1, 1, 0.3f);
+                chip.label.color = vis ? U.Style.Body : U.Style.Quiet;
+                chip.button.GetComponent<Image>().color = vis ? U.Style.Button : U.Style.Well;
+                U.Widgets.Place((RectTransform)chip.button.transform, new Vector2(x, 0), new Vector2(76, 36), U.Anchor.TopLeft);
                 x += 82;
             }
         }
 
-        private readonly Dictionary<Minimap.PinType, (Button b, Image icon, TextMeshProUGUI label)> _chips
+        private readonly Dictionary<Minimap.PinType, (Button button, Image icon, TextMeshProUGUI label)> _chips
             = new Dictionary<Minimap.PinType, (Button, Image, TextMeshProUGUI)>();
 
         private readonly Vector3[] _corners = new Vector3[4];

@@ -159,9 +159,8 @@ namespace RuneChartUI.Stations
             _items.Clear();
             for (int i = 0; i < size && zdo != null; i++)
                 _items.Add(zdo.GetString("item" + i.ToString(CultureInfo.InvariantCulture), ""));
-            // Groups the raw names into (prefab name, count) pairs; Item1 is used below as the
-            // prefab name and Item2 as the count.
-            List<(string, int)> counts = StationMath.CountQueue(_items);
+            // Groups the raw names into (prefab name, count) pairs.
+            List<(string Item, int Count)> counts = StationMath.CountQueue(_items);
 
             float y = 36f;
             // y starts below the title and grows by 26 per shown row; two item kinds give 36 + 52
@@ -174,11 +173,11 @@ namespace RuneChartUI.Stations
                 if (!show) continue;
                 // If the prefab cannot be found, the icon is disabled and the raw queued name is
                 // shown instead of a localized one.
-                ItemDrop drop = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(counts[i].Item1)?.GetComponent<ItemDrop>() : null;
+                ItemDrop drop = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(counts[i].Item)?.GetComponent<ItemDrop>() : null;
                 icon.sprite = drop != null ? drop.m_itemData.GetIcon() : null;
                 icon.enabled = drop != null;
-                string name = drop != null ? Localization.instance.Localize(drop.m_itemData.m_shared.m_name) : counts[i].Item1;
-                text.text = name + "  ×" + counts[i].Item2.ToString(CultureInfo.InvariantCulture);
+                string name = drop != null ? Localization.instance.Localize(drop.m_itemData.m_shared.m_name) : counts[i].Item;
+                text.text = name + "  ×" + counts[i].Count.ToString(CultureInfo.InvariantCulture);
                 y += 26f;
             }
             // An empty queue still uses the first row to show the empty text, so the fuel row

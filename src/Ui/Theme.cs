@@ -400,14 +400,14 @@ namespace RuneChartUI.Ui
                 // dropped here.
                 for (var i = Fields.Count - 1; i >= 0; i--)
                 {
-                    var @field = Fields[i];
-                    if (@field == null)
+                    var input = Fields[i];
+                    if (input == null)
                     {
                         Fields.RemoveAt(i);
                         continue;
                     }
 
-                    if (!@field.isFocused || !@field.gameObject.activeInHierarchy) continue;
+                    if (!input.isFocused || !input.gameObject.activeInHierarchy) continue;
                     return true;
                 }
 
