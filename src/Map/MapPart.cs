@@ -13,12 +13,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using RuneChartUI.Core;
-using U = RuneChartUI.Ui;
+using RuneChartUI.Ui;
 
 namespace RuneChartUI.Map
 {
     /// <summary>The map tool that stands in for the game's large map while UiConfig.Map is on.</summary>
-    internal sealed class MapPart : U.Part
+    internal sealed class MapPart : Part
     {
         /// <summary>
         /// Size of the pin pool built once in Build; pins past the first 400 drawable ones are not
@@ -63,18 +63,18 @@ namespace RuneChartUI.Map
             // Any missing piece closes the overlay and restores the game map; this repeats every
             // tick while the map is shut, and Active keeps the PinDialog notice to the first time.
             if (map == null || player == null || map.m_mode != Minimap.MapMode.Large || map.m_largeRoot == null
-                || map.m_mapImageLarge == null || U.Style.Font == null)
+                || map.m_mapImageLarge == null || Style.Font == null)
             { Close(map); return; }
             // Built lazily here, after the font check above, and only once.
             if (_root == null) Build();
 
             // The game's map and pin images are hidden; only its texture is kept, under our own drawing.
-            U.Hide.Off(map.m_largeRoot);
+            Hide.Off(map.m_largeRoot);
             // The map image stays visible because it still supplies the texture and the rectangle
             // that MapRect measures; Close undoes these calls with On and Release.
-            U.Hide.Except(map.m_mapImageLarge.gameObject);
-            U.Hide.Off(map.m_pinRootLarge != null ? map.m_pinRootLarge.gameObject : null);
-            U.Hide.Off(map.m_pinNameRootLarge != null ? map.m_pinNameRootLarge.gameObject : null);
+            Hide.Except(map.m_mapImageLarge.gameObject);
+            Hide.Off(map.m_pinRootLarge != null ? map.m_pinRootLarge.gameObject : null);
+            Hide.Off(map.m_pinNameRootLarge != null ? map.m_pinNameRootLarge.gameObject : null);
             _root.gameObject.SetActive(true);
             Active = true;
 
@@ -82,23 +82,23 @@ namespace RuneChartUI.Map
             var r = MapRect(map);
             // The frame extends 6 px past the map on each side: a map at (100, 50) sized 800×600
             // gives a frame at (94, 44) sized 812×612.
-            U.Widgets.Place(_frame, new Vector2(r.x - 6, r.y - 6), new Vector2(r.width + 12, r.height + 12),
-                U.Anchor.BottomLeft);
-            U.Widgets.Place(_pinLayer, new Vector2(r.x, r.y), new Vector2(r.width, r.height), U.Anchor.BottomLeft);
+            Widgets.Place(_frame, new Vector2(r.x - 6, r.y - 6), new Vector2(r.width + 12, r.height + 12),
+                Anchor.BottomLeft);
+            Widgets.Place(_pinLayer, new Vector2(r.x, r.y), new Vector2(r.width, r.height), Anchor.BottomLeft);
 
             // ---- One large heading ----
-            U.Widgets.Place(_infoBox, new Vector2(r.x + 14, r.yMax - 14), new Vector2(InfoWidth, 40), U.Anchor.BottomLeft);
+            Widgets.Place(_infoBox, new Vector2(r.x + 14, r.yMax - 14), new Vector2(InfoWidth, 40), Anchor.BottomLeft);
             // Changing the pivot after Place makes the given point the box's top-left corner, so
             // the box hangs 14 px below the map's top edge.
             _infoBox.pivot = new Vector2(0, 1);
-            U.Widgets.Place(_chipsRow, new Vector2(r.x + 14 + InfoWidth + 14, r.yMax - 14),
-                new Vector2(Mathf.Max(100, r.width - InfoWidth - 42), 40), U.Anchor.BottomLeft);
+            Widgets.Place(_chipsRow, new Vector2(r.x + 14 + InfoWidth + 14, r.yMax - 14),
+                new Vector2(Mathf.Max(100, r.width - InfoWidth - 42), 40), Anchor.BottomLeft);
             _chipsRow.pivot = new Vector2(0, 1);
 
             // ---- Hints and zoom below the heading ----
             float hintsW = Mathf.Min(_hints.preferredWidth + 28, r.width * 0.65f);
-            U.Widgets.Place(_hintsBox, new Vector2(r.x + 14, r.y + 14), new Vector2(hintsW, 40), U.Anchor.BottomLeft);
-            U.Widgets.Place(_zoomBox, new Vector2(r.xMax - 14, r.y + 14), new Vector2(150, 40), U.Anchor.BottomLeft);
+            Widgets.Place(_hintsBox, new Vector2(r.x + 14, r.y + 14), new Vector2(hintsW, 40), Anchor.BottomLeft);
+            Widgets.Place(_zoomBox, new Vector2(r.xMax - 14, r.y + 14), new Vector2(150, 40), Anchor.BottomLeft);
             // With a bottom-right pivot, the zoom box's right edge sits 14 px inside the map's
             // right edge.
             _zoomBox.pivot = new Vector2(1, 0);
@@ -110,11 +110,11 @@ namespace RuneChartUI.Map
             if (pub != null)
             {
                 // The right edge sits 8 px left of the 150 px zoom box.
-                U.Widgets.Place((RectTransform)_share.transform, new Vector2(r.xMax - 14 - 150 - 8, r.y + 14),
-                    new Vector2(170, 40), U.Anchor.BottomLeft);
+                Widgets.Place((RectTransform)_share.transform, new Vector2(r.xMax - 14 - 150 - 8, r.y + 14),
+                    new Vector2(170, 40), Anchor.BottomLeft);
                 ((RectTransform)_share.transform).pivot = new Vector2(1, 0);
                 _share.interactable = pub.interactable;
-                _share.GetComponent<Image>().color = pub.isOn ? U.Style.Selected : U.Style.Button;
+                _share.GetComponent<Image>().color = pub.isOn ? Style.Selected : Style.Button;
             }
 
             // The pins run before the chips and the dialog, and all three run on every visible
@@ -133,75 +133,75 @@ namespace RuneChartUI.Map
             if (_root != null && _root.gameObject.activeSelf) _root.gameObject.SetActive(false);
             if (map != null)
             {
-                U.Hide.On(map.m_largeRoot);
-                U.Hide.Release(map.m_mapImageLarge != null ? map.m_mapImageLarge.gameObject : null);
-                U.Hide.On(map.m_pinRootLarge != null ? map.m_pinRootLarge.gameObject : null);
-                U.Hide.On(map.m_pinNameRootLarge != null ? map.m_pinNameRootLarge.gameObject : null);
+                Hide.On(map.m_largeRoot);
+                Hide.Release(map.m_mapImageLarge != null ? map.m_mapImageLarge.gameObject : null);
+                Hide.On(map.m_pinRootLarge != null ? map.m_pinRootLarge.gameObject : null);
+                Hide.On(map.m_pinNameRootLarge != null ? map.m_pinNameRootLarge.gameObject : null);
             }
         }
 
         private void Build()
         {
             bool cs = Plugin.Cs;
-            _root = U.Overlay.Create("Map", U.Overlay.Window);
+            _root = Overlay.Create("Map", Overlay.Window);
 
-            _frame = U.Widgets.Holder(_root, "Frame");
-            U.Style.Outline(_frame, U.Style.Edge, 0);
+            _frame = Widgets.Holder(_root, "Frame");
+            Style.Outline(_frame, Style.Edge, 0);
             // The frame's outline images ignore raycasts, so clicks on the frame reach the map
             // underneath.
             foreach (var img in _frame.GetComponentsInChildren<Image>()) img.raycastTarget = false;
 
-            _pinLayer = U.Widgets.Holder(_root, "Pins");
+            _pinLayer = Widgets.Holder(_root, "Pins");
             // Clips the pins and their names at the map's edges.
             _pinLayer.gameObject.AddComponent<RectMask2D>();
             // The whole pool is created up front and hidden; DrawPins only activates and moves
             // entries, so it makes no per-tick widget objects.
             for (int i = 0; i < MaxPins; i++)
             {
-                var holder = U.Widgets.Holder(_pinLayer, "Pin");
-                var img = U.Widgets.Icon(holder, PinSize);
-                U.Widgets.Place(img.rectTransform, Vector2.zero, new Vector2(PinSize, PinSize), U.Anchor.Center);
-                var name = U.Widgets.Label(holder, string.Empty, 13, U.Style.Body, TextAlignmentOptions.Top);
+                var holder = Widgets.Holder(_pinLayer, "Pin");
+                var img = Widgets.Icon(holder, PinSize);
+                Widgets.Place(img.rectTransform, Vector2.zero, new Vector2(PinSize, PinSize), Anchor.Center);
+                var name = Widgets.Label(holder, string.Empty, 13, Style.Body, TextAlignmentOptions.Top);
                 name.fontStyle = FontStyles.Bold;
-                U.Style.Outlined(name);
+                Style.Outlined(name);
                 // With a top-center pivot, the name hangs just below the icon.
-                U.Widgets.Place(name.rectTransform, new Vector2(0, -PinSize / 2 - 1), new Vector2(200, 18), U.Anchor.Center);
+                Widgets.Place(name.rectTransform, new Vector2(0, -PinSize / 2 - 1), new Vector2(200, 18), Anchor.Center);
                 name.rectTransform.pivot = new Vector2(0.5f, 1);
                 holder.gameObject.SetActive(false);
                 _pins.Add((holder, img, name));
             }
             // The arrow is a later sibling than every pin, and DrawPins also moves it to the end
             // each tick.
-            _player = U.Widgets.Icon(_pinLayer, PlayerSize);
-            _player.sprite = U.Style.Arrow;
-            _player.color = U.Style.Gold;
+            _player = Widgets.Icon(_pinLayer, PlayerSize);
+            _player.sprite = Style.Arrow;
+            _player.color = Style.Gold;
 
-            _infoBox = U.Widgets.Box(_root, "Info", U.Style.PanelSoft);
+            _infoBox = Widgets.Box(_root, "Info", Style.PanelSoft);
             _infoBox.GetComponent<Image>().raycastTarget = false;
-            U.Style.Outline(_infoBox, U.Style.EdgeSoft, 0);
-            var title = U.Widgets.Label(_infoBox, UiText.Map(cs), 18, U.Style.Gold, TextAlignmentOptions.MidlineLeft);
-            U.Style.TitleCaps(title);
-            U.Widgets.Place(title.rectTransform, Vector2.zero, new Vector2(InfoWidth, 40), U.Anchor.Center);
+            Style.Outline(_infoBox, Style.EdgeSoft, 0);
+            var title = Widgets.Label(_infoBox, UiText.Map(cs), 18, Style.Gold, TextAlignmentOptions.MidlineLeft);
+            Style.TitleCaps(title);
+            Widgets.Place(title.rectTransform, Vector2.zero, new Vector2(InfoWidth, 40), Anchor.Center);
             title.alignment = TextAlignmentOptions.Center;
 
-            _chipsRow = U.Widgets.Holder(_root, "Filters");
+            _chipsRow = Widgets.Holder(_root, "Filters");
 
-            _hintsBox = U.Widgets.Box(_root, "Hints", U.Style.PanelSoft);
+            _hintsBox = Widgets.Box(_root, "Hints", Style.PanelSoft);
             _hintsBox.GetComponent<Image>().raycastTarget = false;
-            U.Style.Outline(_hintsBox, U.Style.EdgeSoft, 0);
-            _hints = U.Widgets.Fill(_hintsBox, UiText.MapHints(cs), 15, U.Style.Body, TextAlignmentOptions.Center);
+            Style.Outline(_hintsBox, Style.EdgeSoft, 0);
+            _hints = Widgets.Fill(_hintsBox, UiText.MapHints(cs), 15, Style.Body, TextAlignmentOptions.Center);
 
-            _zoomBox = U.Widgets.Holder(_root, "Zoom");
+            _zoomBox = Widgets.Holder(_root, "Zoom");
             // "−" passes ZoomStep and "+" passes its inverse.
-            var minus = U.Widgets.MakeButton(_zoomBox, "−", () => Zoom(ZoomStep), 20);
-            U.Widgets.Place((RectTransform)minus.transform, new Vector2(0, 0), new Vector2(40, 40), U.Anchor.BottomLeft);
-            var plus = U.Widgets.MakeButton(_zoomBox, "+", () => Zoom(1f / ZoomStep), 20);
-            U.Widgets.Place((RectTransform)plus.transform, new Vector2(46, 0), new Vector2(40, 40), U.Anchor.BottomLeft);
-            var center = U.Widgets.MakeButton(_zoomBox, "◎", ToPlayer, 20);
-            U.Widgets.Place((RectTransform)center.transform, new Vector2(92, 0), new Vector2(58, 40), U.Anchor.BottomLeft);
+            var minus = Widgets.MakeButton(_zoomBox, "−", () => Zoom(ZoomStep), 20);
+            Widgets.Place((RectTransform)minus.transform, new Vector2(0, 0), new Vector2(40, 40), Anchor.BottomLeft);
+            var plus = Widgets.MakeButton(_zoomBox, "+", () => Zoom(1f / ZoomStep), 20);
+            Widgets.Place((RectTransform)plus.transform, new Vector2(46, 0), new Vector2(40, 40), Anchor.BottomLeft);
+            var center = Widgets.MakeButton(_zoomBox, "◎", ToPlayer, 20);
+            Widgets.Place((RectTransform)center.transform, new Vector2(92, 0), new Vector2(58, 40), Anchor.BottomLeft);
             // A click flips the game's toggle only when it exists and is interactable; the
             // button's color catches up on the next Tick.
-            _share = U.Widgets.MakeButton(_root, UiText.SharePosition(cs), () =>
+            _share = Widgets.MakeButton(_root, UiText.SharePosition(cs), () =>
             {
                 var t = Minimap.instance != null ? Minimap.instance.m_publicPosition : null;
                 if (t != null && t.interactable) t.isOn = !t.isOn;
@@ -218,7 +218,7 @@ namespace RuneChartUI.Map
         /// </summary>
         private Rect MapRect(Minimap map)
         {
-            var size = U.Overlay.Size(_root);
+            var size = Overlay.Size(_root);
             map.m_mapImageLarge.rectTransform.GetWorldCorners(_corners);
             Vector2 min, max;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(_root, _corners[0], null, out min);
@@ -247,13 +247,13 @@ namespace RuneChartUI.Map
                 // used counts the filled pool entries; the loop below hides the rest.
                 var entry = _pins[used++];
                 entry.root.gameObject.SetActive(true);
-                U.Widgets.Place(entry.root, new Vector2(pos.Value.x, pos.Value.y), new Vector2(PinSize, PinSize), U.Anchor.BottomLeft);
+                Widgets.Place(entry.root, new Vector2(pos.Value.x, pos.Value.y), new Vector2(PinSize, PinSize), Anchor.BottomLeft);
                 entry.root.pivot = new Vector2(0.5f, 0.5f);
                 entry.icon.sprite = p.m_icon;
                 // Checked pins get a 45% alpha icon and the quiet name color.
                 entry.icon.color = p.m_checked ? new Color(1, 1, 1, 0.45f) : Color.white;
                 entry.name.text = _names.Get(p.m_name);
-                entry.name.color = p.m_checked ? U.Style.Quiet : U.Style.Body;
+                entry.name.color = p.m_checked ? Style.Quiet : Style.Body;
             }
             // The activeSelf check avoids calling SetActive on entries that are already hidden.
             for (int i = used; i < _pins.Count; i++)
@@ -265,7 +265,7 @@ namespace RuneChartUI.Map
             _player.gameObject.SetActive(playerAt != null);
             if (playerAt != null)
             {
-                U.Widgets.Place(_player.rectTransform, new Vector2(playerAt.Value.x, playerAt.Value.y), new Vector2(20, 22), U.Anchor.BottomLeft);
+                Widgets.Place(_player.rectTransform, new Vector2(playerAt.Value.x, playerAt.Value.y), new Vector2(20, 22), Anchor.BottomLeft);
                 _player.rectTransform.pivot = new Vector2(0.5f, 0.5f);
                 // A yaw of 90 gives a z rotation of −90, which turns the arrow clockwise on
                 // screen.
@@ -305,13 +305,13 @@ namespace RuneChartUI.Map
                 {
                     // A type with no pins and no chip yet gets no chip.
                     if (!exists) continue;
-                    var button = U.Widgets.MakeButton(_chipsRow, string.Empty, () =>
+                    var button = Widgets.MakeButton(_chipsRow, string.Empty, () =>
                     {
                         // type is declared inside the loop, so each lambda toggles its own type.
                         if (Minimap.instance != null) GameMap.ToggleFilter(Minimap.instance, type);
                     }, 14);
-                    var icon = U.Widgets.Icon(button.transform, 22);
-                    U.Widgets.Place(icon.rectTransform, new Vector2(8, 0), new Vector2(22, 22), U.Anchor.Left);
+                    var icon = Widgets.Icon(button.transform, 22);
+                    Widgets.Place(icon.rectTransform, new Vector2(8, 0), new Vector2(22, 22), Anchor.Left);
                     var sprite = GameMap.GetSprite(map, type);
                     // If the game has no sprite for the type, the chip falls back to the icon of
                     // the first pin of that type.
@@ -329,9 +329,9 @@ namespace RuneChartUI.Map
                 bool vis = GameMap.TypeVisible(map, type);
                 // Types filtered out of the map are drawn dimmed.
                 chip.icon.color = vis ? Color.white : new Color(1, 1, 1, 0.3f);
-                chip.label.color = vis ? U.Style.Body : U.Style.Quiet;
-                chip.button.GetComponent<Image>().color = vis ? U.Style.Button : U.Style.Well;
-                U.Widgets.Place((RectTransform)chip.button.transform, new Vector2(x, 0), new Vector2(76, 36), U.Anchor.TopLeft);
+                chip.label.color = vis ? Style.Body : Style.Quiet;
+                chip.button.GetComponent<Image>().color = vis ? Style.Button : Style.Well;
+                Widgets.Place((RectTransform)chip.button.transform, new Vector2(x, 0), new Vector2(76, 36), Anchor.TopLeft);
                 x += 82;
             }
         }
