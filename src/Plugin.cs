@@ -60,7 +60,7 @@ namespace RuneChartUI
             _headless = SystemInfo.graphicsDeviceType == GraphicsDeviceType.Null;
             if (_headless)
             {
-                Log.LogInfo("RuneChart UI 1.0.0 has nothing to draw on a server.");
+                Log.LogInfo($"{Name} {Version} has nothing to draw on a server.");
                 return;
             }
             // PatchAll applies every Harmony patch class in this assembly at once. It is never
@@ -73,7 +73,7 @@ namespace RuneChartUI
             Parts.Add(new BuildSkin());
             Parts.Add(new MapPart());
             Parts.Add(new StationPart());
-            Log.LogInfo("RuneChart UI 1.0.0 loaded.");
+            Log.LogInfo($"{Name} {Version} loaded.");
         }
 
         // A drawn UI has to follow the game every frame.

@@ -236,12 +236,12 @@ namespace RuneChartUI.InventoryUi
             _containerSlots = Widgets.Label(_panel, string.Empty, 14f, Style.Quiet, TextAlignmentOptions.MidlineLeft);
 
             _pvp = Widgets.MakeButton(_panel, UiText.Pvp(cs), TogglePvp, 16f);
-            Widgets.Place(_pvp.transform.GetComponent<RectTransform>(), new Vector2(Pad, 14f), new Vector2(110f, 36f), Anchor.BottomLeft);
-            Widgets.Place(Widgets.MakeButton(_panel, UiText.Skills(cs), () => gui.OnOpenSkills(), 16f).transform.GetComponent<RectTransform>(),
+            Widgets.Place(_pvp.transform, new Vector2(Pad, 14f), new Vector2(110f, 36f), Anchor.BottomLeft);
+            Widgets.Place(Widgets.MakeButton(_panel, UiText.Skills(cs), () => gui.OnOpenSkills(), 16f).transform,
                 new Vector2(142f, 14f), new Vector2(130f, 36f), Anchor.BottomLeft);
-            Widgets.Place(Widgets.MakeButton(_panel, UiText.Trophies(cs), () => gui.OnOpenTrophies(), 16f).transform.GetComponent<RectTransform>(),
+            Widgets.Place(Widgets.MakeButton(_panel, UiText.Trophies(cs), () => gui.OnOpenTrophies(), 16f).transform,
                 new Vector2(280f, 14f), new Vector2(120f, 36f), Anchor.BottomLeft);
-            Widgets.Place(Widgets.MakeButton(_panel, UiText.Texts(cs), () => gui.OnOpenTexts(), 16f).transform.GetComponent<RectTransform>(),
+            Widgets.Place(Widgets.MakeButton(_panel, UiText.Texts(cs), () => gui.OnOpenTexts(), 16f).transform,
                 new Vector2(408f, 14f), new Vector2(110f, 36f), Anchor.BottomLeft);
 
             _containerButtonRow = Widgets.Holder(_panel, "Container buttons");
@@ -252,7 +252,7 @@ namespace RuneChartUI.InventoryUi
             _containerButtons.Add(new Mirror(_containerButtonRow, () => gui.m_stackAllButton, string.Empty, 15f));
             _containerButtons.Add(new Mirror(_containerButtonRow, () => gui.m_dropButton, string.Empty, 15f));
 
-            Widgets.Place(Widgets.MakeButton(_panel, UiText.Close(cs), () => gui.Hide(), 16f).transform.GetComponent<RectTransform>(),
+            Widgets.Place(Widgets.MakeButton(_panel, UiText.Close(cs), () => gui.Hide(), 16f).transform,
                 new Vector2(-24f, 14f), new Vector2(120f, 36f), Anchor.BottomRight);
 
             CraftArea = Widgets.Holder(_panel, "Crafting");

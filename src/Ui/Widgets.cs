@@ -81,13 +81,13 @@ namespace RuneChartUI.Ui
             rect.sizeDelta = size;
         }
 
+        public static void Place(Transform rect, Vector2 position, Vector2 size, Anchor anchor = Anchor.TopLeft) =>
+            Place((RectTransform)rect, position, size, anchor);
+
         /// <summary>
         /// Anchors to the parent's full rect; inset trims every side, so 8 makes the box 16 units
         /// smaller in each direction.
         /// </summary>
-        public static void Place(Transform rect, Vector2 position, Vector2 size, Anchor anchor = Anchor.TopLeft) =>
-            Place((RectTransform)rect, position, size, anchor);
-
         public static void Stretch(RectTransform rect, float inset = 0f)
         {
             rect.anchorMin = Vector2.zero;
