@@ -132,12 +132,12 @@ internal sealed class Compass : IHudWidget
   {
     // Falls back to the player's facing when there is no game camera.
     Vector3 forward = (GameCamera.instance != null ? GameCamera.instance.transform : player.transform).forward;
-    float self = CompassMath.Bearing(forward.x, forward.z);
+    float heading = CompassMath.Bearing(forward.x, forward.z);
 
     // The fixed ticks give the orientation.
     foreach (var t in _ticks)
     {
-      float? off = CompassMath.Offset(t.bearing, self, HalfFov);
+      float? off = CompassMath.Offset(t.bearing, heading, HalfFov);
 
       t.root.gameObject.SetActive(off.HasValue);
       if (off.HasValue)
@@ -171,7 +171,7 @@ internal sealed class Compass : IHudWidget
           continue;
         }
 
-        float? off = CompassMath.Offset(CompassMath.Bearing(d.x, d.z), self, HalfFov);
+        float? off = CompassMath.Offset(CompassMath.Bearing(d.x, d.z), heading, HalfFov);
         if (off == null)
         {
           continue;
